@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
@@ -29,14 +30,15 @@ public sealed class Channel : IDisposable
     {
         var bytes = Encoding.UTF8.GetBytes(line + "\n");
         _client.GetStream().Write(bytes, 0, bytes.Length);
-        var reply = _reader.ReadLineAsync();
-        for (var frame = 0; frame < 500 && !reply.IsCompleted; frame++)
+        // Frames are stepped only until the plugin has written the reply, so no time passes after it.
+        var clock = Stopwatch.StartNew();
+        while (_client.Available == 0 && clock.Elapsed < TimeSpan.FromSeconds(10))
         {
+            Thread.Sleep(2);
             EngineLoop.Step();
-            Thread.Sleep(1);
         }
-        Assert.True(reply.IsCompleted, "No reply to " + line);
-        return JObject.Parse(reply.Result!);
+        Assert.True(_client.Available > 0, "No reply to " + line);
+        return JObject.Parse(_reader.ReadLine()!);
     }
 
     public static void Steps(float seconds)

@@ -91,7 +91,7 @@ public sealed class CmdListener : IDisposable
                 new Thread(() => Read(client)) { IsBackground = true }.Start();
             }
         }
-        catch (Exception ex) when (ex is SocketException or ObjectDisposedException)
+        catch (Exception ex) when (ex is SocketException or ObjectDisposedException or InvalidOperationException)
         {
             // Dispose stopped the listener.
         }
