@@ -586,7 +586,7 @@ public static class RepoActions
     {
         bool scream = soundId == "scream";
         const int sampleRate = 44100;
-        float duration = scream ? 1.05f : 1.35f;
+        double duration = scream ? 1.05 : 1.35;
         float[] samples = new float[(int)(sampleRate * duration)];
         double phase = 0;
         double filtered = 0;

@@ -85,9 +85,12 @@ namespace UnityEngine
 
         public void SetActive(bool value) => activeSelf = value;
 
-        public T AddComponent<T>() where T : Component, new()
+        public T AddComponent<T>() where T : Component, new() => (T)AddComponent(typeof(T));
+
+        public Component AddComponent(Type componentType)
         {
-            var component = new T { gameObject = this };
+            var component = (Component)Activator.CreateInstance(componentType);
+            component.gameObject = this;
             components.Add(component);
             if (component is MonoBehaviour behaviour) EngineLoop.Send(behaviour, "Awake");
             return component;
