@@ -3,8 +3,8 @@
 // which prints the labels of a frame when they change.
 namespace UnityEngine
 {
-    public enum EventType { MouseDown, MouseUp, Layout = 8, Repaint = 7 }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum EventType { Repaint, Layout }
+    public enum FontStyle { Normal, Bold }
     public enum TextClipping { Overflow, Clip }
 
     public sealed class Event

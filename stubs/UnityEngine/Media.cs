@@ -17,18 +17,11 @@ namespace UnityEngine
 
     public class Texture : Object { }
 
+    /// <summary>Keeps no pixels: nothing is drawn.</summary>
     public class Texture2D : Texture
     {
-        private readonly Color[] _pixels;
-        private readonly int _width;
-
-        public Texture2D(int width, int height)
-        {
-            _width = width;
-            _pixels = new Color[width * height];
-        }
-
-        public void SetPixel(int x, int y, Color color) => _pixels[y * _width + x] = color;
+        public Texture2D(int width, int height) { }
+        public void SetPixel(int x, int y, Color color) { }
         public void Apply() { }
     }
 

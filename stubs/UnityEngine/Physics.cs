@@ -12,9 +12,9 @@ namespace UnityEngine
     public enum RigidbodyConstraints
     {
         None = 0,
-        FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
-        FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-        FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+        FreezeRotationY = 32,
+        FreezePosition = 14,
+        FreezeRotation = 112
     }
 
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
