@@ -16,7 +16,7 @@ namespace TiktokCraft.Tests;
 public sealed class RepoTests : IDisposable
 {
     private readonly Channel _channel;
-    private readonly PlayerAvatar _player = PlayerAvatar.instance;
+    private readonly PlayerAvatar _player;
     private readonly Rigidbody _body;
 
     public RepoTests()

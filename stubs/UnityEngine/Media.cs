@@ -7,7 +7,17 @@ namespace UnityEngine
 {
     public class Material : Object
     {
-        public Color color { get; set; } = Color.white;
+        private Color _color = Color.white;
+
+        public Color color
+        {
+            get => _color;
+            set
+            {
+                _color = value;
+                Debug.Log($"Material colour set to {value}.");
+            }
+        }
     }
 
     public class Renderer : Component

@@ -25,10 +25,24 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public RigidbodyConstraints constraints { get; set; }
-        public Vector3 position { get => transform.position; set => transform.position = value; }
+        public Vector3 position
+        {
+            get => transform.position;
+            set
+            {
+                transform.position = value;
+                Debug.Log($"{name} moved to {value}.");
+            }
+        }
+
         public Vector3 worldCenterOfMass => position;
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) => velocity += Change(force, mode);
+        /// <summary>A push at once (Impulse, VelocityChange) is written to the console; a steady one is not.</summary>
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            velocity += Change(force, mode);
+            if (mode == ForceMode.Impulse || mode == ForceMode.VelocityChange) Debug.Log($"{name} pushed; velocity {velocity}.");
+        }
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => angularVelocity += Change(torque, mode);
 
         /// <summary>Pushes away from the explosion, lifted by upwardsModifier, fading to nothing at the radius.</summary>
