@@ -208,11 +208,12 @@ public sealed class EggingOnActions
     {
         var body = _locator.Require();
         var center = body.worldCenterOfMass;
-        // Every rigidbody within 9 units is pushed, including the player's own.
+        // Every rigidbody within 9 units is pushed once, including the player's own.
+        var pushed = new HashSet<Rigidbody>();
         foreach (var collider in Physics.OverlapSphere(center, 9f))
         {
             var nearby = collider.attachedRigidbody;
-            if (nearby != null)
+            if (nearby != null && pushed.Add(nearby))
                 nearby.AddExplosionForce(900f, center, 9f, 2f, ForceMode.Impulse);
         }
     }

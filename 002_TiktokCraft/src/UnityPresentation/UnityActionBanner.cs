@@ -116,7 +116,7 @@ internal sealed class UnityActionBanner
             // so "  <Ann>  " becomes "Ann".
             if (!char.IsControl(chars[index]) && chars[index] is not '<' and not '>') clean[length++] = chars[index];
         }
-        return length == 0 ? "Acción" : new string(clean, 0, length);
+        return length == 0 ? BoundedText(fallback, "Acción", maxLength) : new string(clean, 0, length);
     }
 
     public void Dispose()
