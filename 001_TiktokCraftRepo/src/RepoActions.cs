@@ -286,8 +286,8 @@ public static class RepoActions
         if (prefab == null || !prefab.IsValid())
             GameState("The selected valuable prefab is unavailable.");
         PlayerAvatar player = LocalPlayer();
-        Vector3 forward = player.transform.position + player.transform.forward * 2.5f;
-        Vector3 position = FindGround(forward) + Vector3.up * 0.5f;
+        Vector3 ahead = player.transform.position + player.transform.forward * 2.5f;
+        Vector3 position = FindGround(ahead) + Vector3.up * 0.5f;
         var spawned = SpawnPrefab(prefab!, position, Quaternion.identity).GetComponent<ValuableObject>();
         if (spawned != null)
             spawned.DollarValueSetLogic();
@@ -423,8 +423,8 @@ public static class RepoActions
             GameState($"No enemy is available for tier '{enemyId}'.");
         EnemySetup setup = candidates![Random.Range(0, candidates.Count)];
         PlayerAvatar player = LocalPlayer();
-        Vector3 forward = player.transform.position + player.transform.forward * Random.Range(5f, 8f);
-        Vector3 spawnPosition = FindGround(forward);
+        Vector3 ahead = player.transform.position + player.transform.forward * Random.Range(5f, 8f);
+        Vector3 spawnPosition = FindGround(ahead);
         // RequireLevel has already ensured LevelGenerator.Instance is not null.
         LevelGenerator.Instance.EnemySpawn(setup, spawnPosition);
     }

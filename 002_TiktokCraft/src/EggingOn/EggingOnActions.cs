@@ -160,11 +160,11 @@ public sealed class EggingOnActions
         // Vector3.forward marks the plain "slap", which pushes along the egg's right side, tilted
         // upward. RandomHorizontalDirection always has y >= 0.2 before normalising, so slap_random
         // can never produce exactly forward.
-        var direction2 = direction == Vector3.forward
+        var push = direction == Vector3.forward
             ? body.transform.right + Vector3.up * 0.35f
             : direction;
         // VelocityChange ignores mass, so every body gains 12 units/s.
-        body.AddForce(direction2.normalized * 12f, ForceMode.VelocityChange);
+        body.AddForce(push.normalized * 12f, ForceMode.VelocityChange);
         body.AddTorque(Random.onUnitSphere * 5f, ForceMode.VelocityChange);
     }
 
@@ -262,10 +262,10 @@ public sealed class EggingOnActions
         var yolk = core.GetType().GetProperty("yolkState", GameMembers);
         // The method continues only when yolkState reads false. A true value records a failure
         // code before throwing.
-        if (yolk is null || yolk.GetValue(core) is not bool intact)
+        if (yolk is null || yolk.GetValue(core) is not bool cracked)
             throw new ActionDispatchException(ActionResult.PermanentlyUnsupported,
                 "The player egg state is unavailable in this Egging On build.");
-        if (intact)
+        if (cracked)
         {
             LastDroneFailureCode = "drone_intact_egg_required";
             throw new ActionDispatchException(ActionResult.PermanentlyUnsupported,
@@ -291,10 +291,10 @@ public sealed class EggingOnActions
             if (pairType.GetProperty("Key")?.GetValue(pair) is not int hash) continue;
             var value = pairType.GetProperty("Value")?.GetValue(pair);
             if (value?.GetType().GetField("position")?.GetValue(value) is not Vector3 position) continue;
-            var callController = value.GetType().GetField("callButton")?.GetValue(value) as MonoBehaviour;
-            var isUnlocked = callController != null &&
-                callController.isActiveAndEnabled &&
-                callController.GetType().GetField("active", GameMembers)?.GetValue(callController) is bool active &&
+            var callButton = value.GetType().GetField("callButton")?.GetValue(value) as MonoBehaviour;
+            var isUnlocked = callButton != null &&
+                callButton.isActiveAndEnabled &&
+                callButton.GetType().GetField("active", GameMembers)?.GetValue(callButton) is bool active &&
                 active;
             // The current and highest saved landings count even when their call button is
             // inactive.
@@ -331,7 +331,6 @@ public sealed class EggingOnActions
         _log($"Moved player egg to {(next ? "next" : "previous")} unlocked drone landing {destination.Hash} at {body.position}.");
     }
 
-
     private static object RequireEggCore()
     {
         var world = RequireGameSingleton("World");
@@ -360,7 +359,6 @@ public sealed class EggingOnActions
         // is harmless because the first hit returns.
         var components = root.GetComponentsInChildren<Component>(true)
             .Concat(root.GetComponentsInParent<Component>(true));
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
         foreach (var component in components)
         {
             if (component == null)
@@ -371,7 +369,7 @@ public sealed class EggingOnActions
                 continue;
             foreach (var methodName in methodNames)
             {
-                var method = type.GetMethod(methodName, flags, null, Type.EmptyTypes, null);
+                var method = type.GetMethod(methodName, GameMembers, null, Type.EmptyTypes, null);
                 if (method is null)
                     continue;
                 method.Invoke(component, null);
